@@ -179,7 +179,7 @@ namespace BELNOLIO.WebUpdating
                 string[] pFFiles = this.GetPFFiles(folder);
                 for (int i = 0; i < pFFiles.Length; i++)
                 {
-                    pFFiles[i] = pFFiles[i].Replace("DraraLix\\OnlineOrder\\", "");
+                    pFFiles[i] = pFFiles[i].Replace(System.IO.Path.Combine("DraraLix", "OnlineOrder") + System.IO.Path.DirectorySeparatorChar, "");
                 }
                 result = pFFiles;
             }

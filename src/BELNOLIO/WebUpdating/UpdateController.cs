@@ -419,7 +419,7 @@ namespace BELNOLIO.WebUpdating
                         string text3 = System.IO.Path.Combine(unpackerHelper.WorkFolder, pair.Folder);
                         if (pair.Folder.ToUpper() == "{commonappdata}".ToUpper())
                         {
-                            text3 = System.IO.Path.Combine(text3, "DraraLix\\OnlineOrder");
+                            text3 = System.IO.Path.Combine(text3, System.IO.Path.Combine("DraraLix", "OnlineOrder"));
                         }
                         text3 = System.IO.Path.Combine(text3, text);
                         string text4 = System.IO.Path.Combine(pair.Folder, text);
