@@ -36,7 +36,6 @@ namespace XMLImExUpdater.Tests
             this.server = new UpdateServer.UpdateServer(this.Data(), port);
             this.server.Start();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-            UpdateController.Instance.AppRole = UpdateController.ApplicationRole.StandAlone;
         }
 
         public string Data(params string[] parts)
