@@ -56,6 +56,9 @@ namespace XMLImExUpdater.Tests
             this.Publish(AppId, "client", "2.0.0.0", "setup.exe");
             Exception badSetup = Assert.Throws<Exception>(() => UpdateController.Instance.UpdateStage1(AppId));
             Assert.Contains("Incorrect exitcode", badSetup.Message);
+            UnpackerHelper slow = new UnpackerHelper { Unpacker = this.Data("update", "innounp.exe"), WorkFolder = this.Root, WaitTime = 1 };
+            Exception timeout = Assert.Throws<Exception>(() => slow.UnPack(this.Data(AppId, "setup.exe")));
+            Assert.Contains("did not exit", timeout.Message);
         }
 
         [Fact]
@@ -82,10 +85,13 @@ namespace XMLImExUpdater.Tests
         [Fact]
         public void LoadInstructionsWritesTheDefaultWhenThePackageHasNone()
         {
-            Directory.CreateDirectory(this.Folder("work"));
-            UnpackerHelper helper = new UnpackerHelper { WorkFolder = this.Folder("work") };
-            helper.LoadInstructions();
-            Assert.NotEmpty(helper.Instructions.NeverOverwrites);
+            Directory.CreateDirectory(Path.Combine(this.Folder("work"), "{app}"));
+            File.WriteAllText(Path.Combine(this.Folder("work"), "{app}", "texter.cds"), "new texter");
+            Directory.CreateDirectory(this.Folder("app"));
+            File.WriteAllText(Path.Combine(this.Folder("app"), "texter.cds"), "old texter");
+            UpdateController.Instance.AppFolder = this.Folder("app");
+            UpdateController.Instance.SpreadUnPackedFiles(this.Folder("work"), this.Folder("backups"));
+            Assert.Equal("old texter", File.ReadAllText(Path.Combine(this.Folder("app"), "texter.cds")));
             Assert.True(File.Exists(Path.Combine(this.Folder("work"), "Instructions.xml")));
         }
     }

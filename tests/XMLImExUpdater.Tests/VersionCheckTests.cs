@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using BELNOLIO.WebUpdating;
+using XMLImExUpdater.net.belnolio.external;
 using Xunit;
 
 namespace XMLImExUpdater.Tests
@@ -15,6 +16,7 @@ namespace XMLImExUpdater.Tests
             Environment.CurrentDirectory = this.Root;
             this.Publish("xmlimexport", "client", "1.3.0.0");
             Assert.Equal(1, Program.Main(new[] { "checkversion" }));
+            Assert.Equal("1.3.0.0", new SoftUpdateServiceServiceService().getVersionInfo("xmlimexport").client.version);
             this.Publish("xmlimexport", "client", "1.2.3.4");
             Assert.Equal(0, Program.Main(new[] { "checkversion" }));
         }

@@ -108,8 +108,8 @@ namespace BELNOLIO.WebUpdating
                 if (!System.IO.File.Exists(text))
                 {
                     this.Instructions = new UpdateInstructionModel();
-                    this.Instructions.NeverOverwrites.Add("{app}\texter.cds");
-                    this.Instructions.NeverOverwrites.Add("{app}\texter.cds");
+                    this.Instructions.NeverOverwrites.Add(System.IO.Path.Combine("{app}", "texter.cds").Replace("\\", "\\\\"));
+                    this.Instructions.NeverOverwrites.Add(System.IO.Path.Combine("{app}", "texter.cds").Replace("\\", "\\\\"));
                     this.SaveInstructions();
                 }
                 else
@@ -152,7 +152,11 @@ namespace BELNOLIO.WebUpdating
                     UnpackerHelper.logger.Debug("args" + commandString);
                     process.Start();
                     UnpackerHelper.logger.Debug("Executed unpacker");
-                    process.WaitForExit(this.WaitTime);
+                    if (!process.WaitForExit(this.WaitTime))
+                    {
+                        process.Kill();
+                        throw new System.Exception(string.Format("Utility {0:s} did not exit within {1:d} ms", this.Unpacker, this.WaitTime));
+                    }
                     if (process.ExitCode != 0)
                     {
                         throw new System.Exception(string.Format("Incorrect exitcode from utility {0:d}", process.ExitCode));

@@ -485,7 +485,7 @@ namespace BELNOLIO.WebUpdating
             try
             {
                 string path = backupsRoot;
-                string path2 = System.DateTime.Now.ToString("yyyyMMdd_hhmmss");
+                string path2 = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
                 string path3 = System.IO.Path.Combine(path, path2);
                 System.IO.Directory.CreateDirectory(path3);
                 result = path3;

@@ -22,6 +22,7 @@ namespace XMLImExUpdater.net.belnolio.external {
         
         /// <remarks/>
         public SoftUpdateServiceServiceService() {
+            this.Url = global::XMLImExUpdater.Properties.Settings.Default.XMLImExUpdater_net_belnolio_external_SoftUpdateServiceServiceService;
             if ((this.IsLocalFileSystemWebService(this.Url) == true)) {
                 this.UseDefaultCredentials = true;
                 this.useDefaultCredentialsSetExplicitly = false;
