@@ -16,7 +16,7 @@ namespace XMLImExUpdater.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://updates.example/updates/service.php?wsdl")]
+        [global::System.Configuration.DefaultSettingValueAttribute(global::BELNOLIO.WebUpdating.UpdateController.UPDATE_WS_URL)]
         public string XMLImExUpdater_net_belnolio_external_SoftUpdateServiceServiceService {
             get {
                 return ((string)(this["XMLImExUpdater_net_belnolio_external_SoftUpdateServiceServiceService"]));
