@@ -383,24 +383,24 @@ namespace BELNOLIO.WebUpdating
                 UpdateController.logger.Info("Unpackning file ...");
                 unpackerHelper.LoadInstructions();
                 System.Collections.Generic.List<UpdateController.UpdateFileRecord> list = new System.Collections.Generic.List<UpdateController.UpdateFileRecord>();
-                System.Collections.Generic.List<UpdateController.Pair> list2 = new System.Collections.Generic.List<UpdateController.Pair>();
+                System.Collections.Generic.List<UpdateController.Pair> folders = new System.Collections.Generic.List<UpdateController.Pair>();
                 UpdateController.Pair item = new UpdateController.Pair
                 {
                     Folder = "{app}",
                     PhysicalFolder = this.AppFolder
                 };
-                list2.Add(item);
+                folders.Add(item);
                 item = new UpdateController.Pair {
                     Folder = "{commonappdata}",
                     PhysicalFolder = this.AppDataFolder
                 };
-                list2.Add(item);
+                folders.Add(item);
                 item = new UpdateController.Pair
                 {
                     Folder = "{commondocs}",
                     PhysicalFolder = this.CommonDocsFolder
                 };
-                list2.Add(item);
+                folders.Add(item);
                 UpdateController.logger.Debug("NeverOverwrites == ");
                 if (unpackerHelper.Instructions != null)
                 {
@@ -409,41 +409,41 @@ namespace BELNOLIO.WebUpdating
                         UpdateController.logger.Debug(arg);
                     }
                 }
-                foreach (UpdateController.Pair pair in list2)
+                foreach (UpdateController.Pair pair in folders)
                 {
                     string[] files = unpackerHelper.GetFiles(pair.Folder);
                     for (int i = 0; i < files.Length; i++)
                     {
-                        string text = files[i];
-                        string text2 = System.IO.Path.Combine(pair.PhysicalFolder, text);
-                        string text3 = System.IO.Path.Combine(unpackerHelper.WorkFolder, pair.Folder);
+                        string file = files[i];
+                        string originalfilename = System.IO.Path.Combine(pair.PhysicalFolder, file);
+                        string updatefilename = System.IO.Path.Combine(unpackerHelper.WorkFolder, pair.Folder);
                         if (pair.Folder.ToUpper() == "{commonappdata}".ToUpper())
                         {
-                            text3 = System.IO.Path.Combine(text3, System.IO.Path.Combine("DraraLix", "OnlineOrder"));
+                            updatefilename = System.IO.Path.Combine(updatefilename, System.IO.Path.Combine("DraraLix", "OnlineOrder"));
                         }
-                        text3 = System.IO.Path.Combine(text3, text);
-                        string text4 = System.IO.Path.Combine(pair.Folder, text);
-                        string text5 = System.IO.Path.Combine(System.IO.Path.Combine(backupfolder, pair.Folder), text);
+                        updatefilename = System.IO.Path.Combine(updatefilename, file);
+                        string instructionname = System.IO.Path.Combine(pair.Folder, file);
+                        string backupfilename = System.IO.Path.Combine(System.IO.Path.Combine(backupfolder, pair.Folder), file);
                         if (unpackerHelper.Instructions != null)
                         {
-                            UpdateController.logger.Info(string.Format("CheckSkip{0:s}", text4));
-                            if (unpackerHelper.Instructions.NeverOverwrites.Contains(text4.Replace("\\", "\\\\")))
+                            UpdateController.logger.Info(string.Format("CheckSkip{0:s}", instructionname));
+                            if (unpackerHelper.Instructions.NeverOverwrites.Contains(instructionname.Replace("\\", "\\\\")))
                             {
-                                UpdateController.logger.Info(string.Format("FileExists{0:s}", text2));
-                                if (System.IO.File.Exists(text2))
+                                UpdateController.logger.Info(string.Format("FileExists{0:s}", originalfilename));
+                                if (System.IO.File.Exists(originalfilename))
                                 {
-                                    UpdateController.logger.Info(string.Format("Skip {0:s}", text));
+                                    UpdateController.logger.Info(string.Format("Skip {0:s}", file));
                                     continue;
                                 }
                             }
                         }
-                        UpdateController.UpdateFileRecord item2 = new UpdateController.UpdateFileRecord
+                        UpdateController.UpdateFileRecord record = new UpdateController.UpdateFileRecord
                         {
-                            Backupfilename = text5,
-                            Originalfilename = text2,
-                            Updatefilename = text3
+                            Backupfilename = backupfilename,
+                            Originalfilename = originalfilename,
+                            Updatefilename = updatefilename
                         };
-                        list.Add(item2);
+                        list.Add(record);
                     }
                 }
                 UpdateController.logger.Info("Begin backup copy ... ");
@@ -461,15 +461,15 @@ namespace BELNOLIO.WebUpdating
                     }
                 }
                 UpdateController.logger.Info("Begin installation ... ");
-                foreach (UpdateController.UpdateFileRecord current2 in list)
+                foreach (UpdateController.UpdateFileRecord current in list)
                 {
-                    UpdateController.logger.Info(string.Format("Copies {0:s} to {1:s}", current2.Updatefilename, current2.Originalfilename));
-                    string directoryName2 = System.IO.Path.GetDirectoryName(current2.Originalfilename);
-                    if (!System.IO.Directory.Exists(directoryName2))
+                    UpdateController.logger.Info(string.Format("Copies {0:s} to {1:s}", current.Updatefilename, current.Originalfilename));
+                    string directoryName = System.IO.Path.GetDirectoryName(current.Originalfilename);
+                    if (!System.IO.Directory.Exists(directoryName))
                     {
-                        System.IO.Directory.CreateDirectory(directoryName2);
+                        System.IO.Directory.CreateDirectory(directoryName);
                     }
-                    System.IO.File.Copy(current2.Updatefilename, current2.Originalfilename, true);
+                    System.IO.File.Copy(current.Updatefilename, current.Originalfilename, true);
                 }
             }
             catch (System.Exception exception)
