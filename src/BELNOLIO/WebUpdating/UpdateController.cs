@@ -141,17 +141,15 @@ namespace BELNOLIO.WebUpdating
                 }
                 if (files.Length != 0)
                 {
-                    string[] array = files;
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < files.Length; i++)
                     {
-                        string url = array[i];
+                        string url = files[i];
                         string fileName = System.IO.Path.GetFileName(url);
                         fileName = System.IO.Path.Combine(tempfolder, fileName);
                         UpdateController.logger.Info(string.Format("Downloading file {0:s} to {1:s}", url, fileName));
                         System.IO.Stream stream = null;
-                        System.IO.Stream stream2 = null;
+                        System.IO.Stream fileStream = null;
                         System.Net.WebResponse webResponse = null;
-                        long num = 0L;
                         try
                         {
                             System.Net.WebRequest webRequest = System.Net.WebRequest.Create(url);
@@ -163,24 +161,22 @@ namespace BELNOLIO.WebUpdating
                                     if (webResponse != null)
                                     {
                                         stream = webResponse.GetResponseStream();
-                                        System.IO.FileStream fileStream = System.IO.File.Create(fileName);
-                                        stream2 = fileStream;
+                                        fileStream = System.IO.File.Create(fileName);
                                         try
                                         {
                                             byte[] buffer = new byte[8096];
-                                            int num2;
+                                            int read;
                                             do
                                             {
-                                                num2 = stream.Read(buffer, 0, buffer.Length);
-                                                stream2.Write(buffer, 0, num2);
-                                                num += (long)num2;
+                                                read = stream.Read(buffer, 0, buffer.Length);
+                                                fileStream.Write(buffer, 0, read);
                                             }
-                                            while (num2 > 0);
+                                            while (read > 0);
                                             list.Add(fileName);
                                         }
                                         finally
                                         {
-                                            stream2.Close();
+                                            fileStream.Close();
                                         }
                                     }
                                 }
