@@ -101,12 +101,11 @@ namespace BELNOLIO.WebUpdating
             string result;
             try
             {
-                string text = workDir;
                 string fileName = System.IO.Path.GetFileName(UpdateController.UNPACKER_URL);
-                text = System.IO.Path.Combine(text, fileName);
+                string unpacker = System.IO.Path.Combine(workDir, fileName);
                 WebClient webClient = new WebClient();
-                webClient.DownloadFile(new System.Uri(UpdateController.UNPACKER_URL), text);
-                result = text;
+                webClient.DownloadFile(new System.Uri(UpdateController.UNPACKER_URL), unpacker);
+                result = unpacker;
             }
             catch (System.Exception)
             {
@@ -281,38 +280,37 @@ namespace BELNOLIO.WebUpdating
         {
     
             UpdateController.logger.Info("Start");
-            string text = System.IO.Path.GetTempPath();
-            text = System.IO.Path.Combine(text, appId);
-            string commonAppDataFolder = this.AppDataFolder;
+            string workfolder = System.IO.Path.GetTempPath();
+            workfolder = System.IO.Path.Combine(workfolder, appId);
             try
             {
-                if (System.IO.Directory.Exists(text))
+                if (System.IO.Directory.Exists(workfolder))
                 {
                     try
                     {
-                        System.IO.Directory.Delete(text, true);
+                        System.IO.Directory.Delete(workfolder, true);
                     }
                     catch (System.Exception ex)
                     {
-                        UpdateController.logger.Error(string.Format("Error when trying to delete temp folder {0}: {1}", text, ex.Message), ex);
+                        UpdateController.logger.Error(string.Format("Error when trying to delete temp folder {0}: {1}", workfolder, ex.Message), ex);
                     }
                 }
-                if (!System.IO.Directory.Exists(text))
+                if (!System.IO.Directory.Exists(workfolder))
                 {
-                    System.IO.Directory.CreateDirectory(text);
+                    System.IO.Directory.CreateDirectory(workfolder);
                 }
                 UpdateController.logger.Info("Downloading update ...");
-                string[] array = this.FetchUpdate(appId, text);
+                string[] array = this.FetchUpdate(appId, workfolder);
                 UpdateController.logger.Info("Installning");
                 if (array.Length == 0)
                 {
                     throw new System.Exception("No files were downloaded and therefoe no files will be updated.");
                 }
                 string file = array[0];   
-                this.UnPack(text, file);
+                this.UnPack(workfolder, file);
                 if (array.Length > 1)
                 {
-                    using (System.IO.TextWriter textWriter = System.IO.File.CreateText(System.IO.Path.Combine(text, ADDITIONAL_FILES_FILENAME)))
+                    using (System.IO.TextWriter textWriter = System.IO.File.CreateText(System.IO.Path.Combine(workfolder, ADDITIONAL_FILES_FILENAME)))
                     {
                         for (int i = 1; i < array.Length; i++)
                         {
@@ -321,13 +319,13 @@ namespace BELNOLIO.WebUpdating
                     }
                 }
                 string fileName = System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
-                string path = System.IO.Path.Combine(text, "{app}");
+                string path = System.IO.Path.Combine(workfolder, "{app}");
                 path = System.IO.Path.Combine(path, fileName);
                 System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
                 list.Add(UpdateController.CMDPARAM_WEBUPDATE);
-                list.Add(string.Format("{0} {1}", UpdateController.CMDPARAM_WORKFOLDER, text));
+                list.Add(string.Format("{0} {1}", UpdateController.CMDPARAM_WORKFOLDER, workfolder));
                 list.Add(string.Format("{0} {1}", UpdateController.CMDPARAM_APPFOLDER,  this.AppFolder));
-                list.Add(string.Format("{0} {1}", UpdateController.CMDPARAM_APPDATAFOLDER, commonAppDataFolder));
+                list.Add(string.Format("{0} {1}", UpdateController.CMDPARAM_APPDATAFOLDER, this.AppDataFolder));
                 list.Add(string.Format("{0} {1}", UpdateController.CMDPARAM_COMMONDOCSFOLDER, this.CommonDocsFolder));
                 string arguments = string.Join(" ", list);
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
@@ -349,11 +347,11 @@ namespace BELNOLIO.WebUpdating
         public void UnPack(string workfolder, string filename)
         {
             UpdateController.logger.Debug("Unpacking data");
-            string text = this.FetchUnPacker(workfolder);
-            if (!System.IO.File.Exists(text))
+            string unpacker = this.FetchUnPacker(workfolder);
+            if (!System.IO.File.Exists(unpacker))
             {
-                UpdateController.logger.Debug("Unpacker is missing: " + text);
-                throw new System.Exception(string.Format("Utility {0:s} does not exist!. Unpack failed", text));
+                UpdateController.logger.Debug("Unpacker is missing: " + unpacker);
+                throw new System.Exception(string.Format("Utility {0:s} does not exist!. Unpack failed", unpacker));
             }
             if (!System.IO.File.Exists(filename))
             {
@@ -362,7 +360,7 @@ namespace BELNOLIO.WebUpdating
             }
             UpdateController.logger.Info("Creating backup folder");
             UnpackerHelper unpackerHelper = new UnpackerHelper();
-            unpackerHelper.Unpacker = text;
+            unpackerHelper.Unpacker = unpacker;
             unpackerHelper.WorkFolder = workfolder;
             UpdateController.logger.Info("Unpackning file ...");
             unpackerHelper.UnPack(filename);
@@ -480,11 +478,10 @@ namespace BELNOLIO.WebUpdating
             string result;
             try
             {
-                string path = backupsRoot;
-                string path2 = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
-                string path3 = System.IO.Path.Combine(path, path2);
-                System.IO.Directory.CreateDirectory(path3);
-                result = path3;
+                string timestamp = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
+                string backupfolder = System.IO.Path.Combine(backupsRoot, timestamp);
+                System.IO.Directory.CreateDirectory(backupfolder);
+                result = backupfolder;
             }
             catch (System.Exception ex)
             {
