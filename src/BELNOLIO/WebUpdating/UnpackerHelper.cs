@@ -103,9 +103,9 @@ namespace BELNOLIO.WebUpdating
             try
             {
                 string name = UnpackerHelper.GetNameFor(InternalFiles.Instructions);
-                string text = System.IO.Path.Combine(this.WorkFolder, "{tmp}");
-                text = System.IO.Path.Combine(text, name);
-                if (!System.IO.File.Exists(text))
+                string filename = System.IO.Path.Combine(this.WorkFolder, "{tmp}");
+                filename = System.IO.Path.Combine(filename, name);
+                if (!System.IO.File.Exists(filename))
                 {
                     this.Instructions = new UpdateInstructionModel();
                     this.Instructions.NeverOverwrites.Add(System.IO.Path.Combine("{app}", "texter.cds").Replace("\\", "\\\\"));
@@ -115,7 +115,7 @@ namespace BELNOLIO.WebUpdating
                 else
                 {
                     System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(UpdateInstructionModel[]));
-                    System.IO.TextReader textReader = new System.IO.StreamReader(text);
+                    System.IO.TextReader textReader = new System.IO.StreamReader(filename);
                     try
                     {
                         UpdateInstructionModel[] array = (UpdateInstructionModel[])xmlSerializer.Deserialize(textReader);
@@ -200,11 +200,10 @@ namespace BELNOLIO.WebUpdating
             }
             else
             {
-                string folder2 = System.IO.Path.Combine(this.WorkFolder, folder);
                 string[] files = System.IO.Directory.GetFiles(path, "*.*", System.IO.SearchOption.AllDirectories);
                 for (int i = 0; i < files.Length; i++)
                 {
-                    files[i] = UnpackerHelper.ToRelativePath(folder2, files[i]);
+                    files[i] = UnpackerHelper.ToRelativePath(path, files[i]);
                 }
                 result = files;
             }
@@ -228,8 +227,8 @@ namespace BELNOLIO.WebUpdating
                 Uri uri = new Uri(path, UriKind.RelativeOrAbsolute);
                 if (uri.IsAbsoluteUri)
                 {
-                    Uri uri2 = new Uri(basePath + "/", UriKind.Absolute);
-                    result = Uri.UnescapeDataString(uri2.MakeRelativeUri(uri).ToString()).Replace('/', System.IO.Path.DirectorySeparatorChar);
+                    Uri baseUri = new Uri(basePath + "/", UriKind.Absolute);
+                    result = Uri.UnescapeDataString(baseUri.MakeRelativeUri(uri).ToString()).Replace('/', System.IO.Path.DirectorySeparatorChar);
                 }
                 else
                 {
