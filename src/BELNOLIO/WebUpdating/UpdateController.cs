@@ -300,21 +300,21 @@ namespace BELNOLIO.WebUpdating
                     System.IO.Directory.CreateDirectory(workfolder);
                 }
                 UpdateController.logger.Info("Downloading update ...");
-                string[] array = this.FetchUpdate(appId, workfolder);
+                string[] files = this.FetchUpdate(appId, workfolder);
                 UpdateController.logger.Info("Installning");
-                if (array.Length == 0)
+                if (files.Length == 0)
                 {
                     throw new System.Exception("No files were downloaded and therefoe no files will be updated.");
                 }
-                string file = array[0];   
+                string file = files[0];   
                 this.UnPack(workfolder, file);
-                if (array.Length > 1)
+                if (files.Length > 1)
                 {
                     using (System.IO.TextWriter textWriter = System.IO.File.CreateText(System.IO.Path.Combine(workfolder, ADDITIONAL_FILES_FILENAME)))
                     {
-                        for (int i = 1; i < array.Length; i++)
+                        for (int i = 1; i < files.Length; i++)
                         {
-                            textWriter.WriteLine(System.IO.Path.GetFileName(array[i]));
+                            textWriter.WriteLine(System.IO.Path.GetFileName(files[i]));
                         }
                     }
                 }
